@@ -9,7 +9,7 @@ using RENVILIN.Data.Source;
 using RENVILIN.eProgram.Settings;
 using RENVILIN.Data.Handler;
 using System.Net.Http.Headers;
-using RENVILIN.eProgram.Service.DataController.Handler;
+using static RENVILIN.eProgram.Service.DataController.Handler;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Web.Http;

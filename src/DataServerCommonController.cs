@@ -4,7 +4,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
-using RENVILIN.eProgram.Service.DataController.Handler;
+using static RENVILIN.eProgram.Service.DataController.Handler;
 using IKsPayBasic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -34,14 +34,14 @@ namespace RENVILIN.eProgram.Service.DataController.DataHandlerSpecialController
                 string access_token = CommonHandler.JsonString(body, "access_token");
                 string token_type = CommonHandler.JsonString(body, "token_type");
 
-                // The permission check runs before the label list is read, so a caller without
-                // permission never reaches the database step.
+                // The permission check runs before the label list is read from "detail", so a
+                // caller without permission never reaches the database step.
                 if (!await Permission.VerifyPermissionAsync(access_token, "020101"))
                 {
                     throw new Exception("未授权特价单");
                 }
 
-                body_json = JsonConvert.DeserializeObject<List<Label>>(body.ToString());
+                body_json = JsonConvert.DeserializeObject<List<Label>>(CommonHandler.JsonString(body, "detail"));
             }
             catch (Exception e)
             {

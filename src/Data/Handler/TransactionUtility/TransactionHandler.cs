@@ -1,0 +1,10 @@
+namespace RENVILIN.Data.Handler.TransactionUtility
+{
+    public interface ITransactionHandler
+    {
+    }
+
+    public class TransactionHandler : ITransactionHandler
+    {
+    }
+}

@@ -1,0 +1,12 @@
+create table branch (branch_no varchar(20) primary key, branch_name varchar(60), default_flag char(1));
+create table classify (class_no varchar(20) primary key, class_name varchar(60));
+create table supplier (sup_no varchar(20) primary key, sup_name varchar(60), linkman varchar(30), tel varchar(30), address varchar(100));
+create table goods (item_no varchar(20) primary key, barcode varchar(40), item_name varchar(100), class_no varchar(20), sup_no varchar(20), unit varchar(10), in_price numeric(16,4), sale_price numeric(16,4), weight_flag char(1), life_day int, open_price char(1));
+create table stock (branch_no varchar(20), item_no varchar(20), stock_qty numeric(16,4), primary key (branch_no, item_no));
+create table sheet_master (sheet_no varchar(30) primary key, kind varchar(2), branch_no varchar(20), sup_no varchar(20), oper_no varchar(20), oper_time datetime);
+create table sheet_detail (sheet_no varchar(30), barcode varchar(40), qty numeric(16,4), price numeric(16,4));
+create table sale_flow (flow_no varchar(30), branch_no varchar(20), oper_date datetime, item_no varchar(20), qty numeric(16,4), price numeric(16,4), amount numeric(16,4), cost numeric(16,4));
+create table pay_flow (flow_no varchar(30), branch_no varchar(20), oper_date datetime, cashier varchar(20), pay_way varchar(20), amount numeric(16,4));
+create table scale (scale_no varchar(20) primary key, scale_name varchar(60), scale_ip varchar(40), scale_port varchar(10), scale_type varchar(20), branch_no varchar(20));
+create table coupons (coupons_no varchar(30) primary key, coupons_name varchar(60), coupons_desp varchar(200), coupons_type int, amount int, credence int, credence_info varchar(1000), condition int, condition_desp varchar(200), condition_info varchar(1000), oper_id varchar(40), remark varchar(200), create_id varchar(40), create_time datetime, oper_time datetime);
+create table coupon_ticket (ticket_no varchar(40) primary key, coupons_no varchar(30), issue_id varchar(40), issue_time datetime, remark varchar(200), receiver varchar(40), obtain_account varchar(40), flow_id varchar(40), obtain_time datetime);
