@@ -29,6 +29,9 @@ namespace DataController.Tests
                 { "none", new JObject { { "account_id", "B002" }, { "permissions", new JArray() } } },
                 { "limited", new JObject { { "account_id", "C003" }, { "permissions", new JArray(limitedPermissions) } } },
             }.ToString());
+            RENVILIN.eProgram.Settings.Configure.databaseServerIp = "127.0.0.1";
+            RENVILIN.eProgram.Settings.Configure.databaseUser = "sa";
+            RENVILIN.eProgram.Settings.Configure.databasePassword = "";
             RENVILIN.eProgram.Settings.Configure.databaseName = database;
             new TigerHandler().InitEnv("127.0.0.1", "sa", "", database);
         }
