@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using RENVILIN.Data.Handler.SaleReportUtility;
 
 namespace RENVILIN.Data.Handler.AnalysisReportUtility
 {
@@ -16,11 +17,7 @@ namespace RENVILIN.Data.Handler.AnalysisReportUtility
         /// </summary>
         public object GetTransactionSummary(IDataSource source, DateTime start, DateTime expire, string branch_no)
         {
-            source.CommandText = "select flow_no, oper_date, amount from sale_flow where branch_no = @branch_no and oper_date >= @start and oper_date <= @expire";
-            source.AddParameter("@branch_no", branch_no);
-            source.AddParameter("@start", start);
-            source.AddParameter("@expire", expire);
-            var lines = source.ExecuteDataTable().Rows.Cast<DataRow>();
+            var lines = SaleReport.Query(source, "select f.flow_no, f.oper_date, f.amount from sale_flow f where " + SaleReport.Range, start, expire, branch_no).Rows.Cast<DataRow>();
             return lines.GroupBy(x => Convert.ToDateTime(x["oper_date"]).Date).OrderBy(x => x.Key).Select(day =>
             {
                 int tickets = day.Select(x => x["flow_no"]).Distinct().Count();

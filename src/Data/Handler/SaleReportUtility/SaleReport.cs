@@ -14,9 +14,12 @@ namespace RENVILIN.Data.Handler.SaleReportUtility
 
     public class SaleReport : ISaleReport
     {
-        const string Range = "f.branch_no = @branch_no and f.oper_date >= @start and f.oper_date <= @expire";
+        internal const string Range = "f.branch_no = @branch_no and f.oper_date >= @start and f.oper_date <= @expire";
 
-        static DataTable Query(IDataSource source, string sql, DateTime start, DateTime expire, string branch_no, string barcode = null, string sup_no = null)
+        /// <summary>
+        /// 按仓库与时间范围（@branch_no、@start、@expire）查询
+        /// </summary>
+        internal static DataTable Query(IDataSource source, string sql, DateTime start, DateTime expire, string branch_no, string barcode = null, string sup_no = null)
         {
             source.CommandText = sql;
             source.AddParameter("@branch_no", branch_no);
