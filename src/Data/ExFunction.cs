@@ -13,5 +13,23 @@ namespace RENVILIN.Data
         {
             return reader.IsDBNull(index) ? "" : Convert.ToString(reader.GetValue(index), CultureInfo.InvariantCulture).Trim();
         }
+
+        /// <summary>
+        /// 在一个事务中执行，出错时回滚并抛出
+        /// </summary>
+        public static void Transaction(IDataSource source, Action work)
+        {
+            source.BeginTransaction();
+            try
+            {
+                work();
+                source.Commit();
+            }
+            catch
+            {
+                source.Rollback();
+                throw;
+            }
+        }
     }
 }

@@ -46,11 +46,19 @@ namespace RENVILIN.Data.Handler.MembershipUtility
             }
         }
 
+        /// <summary>
+        /// 该优惠券在 coupons 或 coupon_ticket 表中的行数
+        /// </summary>
+        static int Count(IDataSource source, string table, string coupons_no)
+        {
+            source.CommandText = "select count(*) from " + table + " where coupons_no = @coupons_no";
+            source.AddParameter("@coupons_no", coupons_no);
+            return Convert.ToInt32(source.ExecuteScalar());
+        }
+
         public void Generate(IDataSource source)
         {
-            source.CommandText = "select count(*) from coupons where coupons_no = @coupons_no";
-            source.AddParameter("@coupons_no", coupons_no);
-            if (Convert.ToInt32(source.ExecuteScalar()) > 0)
+            if (Count(source, "coupons", coupons_no) > 0)
             {
                 throw new Exception("优惠券编码已经存在");
             }
@@ -74,17 +82,12 @@ namespace RENVILIN.Data.Handler.MembershipUtility
         /// </summary>
         public static void Issue(IDataSource source, string oper_id, string coupons_no, int count, string remark)
         {
-            source.CommandText = "select count(*) from coupons where coupons_no = @coupons_no";
-            source.AddParameter("@coupons_no", coupons_no);
-            if (Convert.ToInt32(source.ExecuteScalar()) == 0)
+            if (Count(source, "coupons", coupons_no) == 0)
             {
                 throw new Exception("优惠券不存在");
             }
-            source.CommandText = "select count(*) from coupon_ticket where coupons_no = @coupons_no";
-            source.AddParameter("@coupons_no", coupons_no);
-            int issued = Convert.ToInt32(source.ExecuteScalar());
-            source.BeginTransaction();
-            try
+            int issued = Count(source, "coupon_ticket", coupons_no);
+            ExFunction.Transaction(source, () =>
             {
                 for (int i = 1; i <= count; i++)
                 {
@@ -96,13 +99,7 @@ namespace RENVILIN.Data.Handler.MembershipUtility
                     source.AddParameter("@remark", remark);
                     source.ExecuteNonQuery();
                 }
-                source.Commit();
-            }
-            catch
-            {
-                source.Rollback();
-                throw;
-            }
+            });
         }
 
         /// <summary>
@@ -128,8 +125,7 @@ namespace RENVILIN.Data.Handler.MembershipUtility
             source.AddParameter("@coupons_no", coupons_no);
             var free = new Queue<object>(source.ExecuteDataTable().Rows.Cast<DataRow>().Select(x => x[0]));
             var result = new JArray();
-            source.BeginTransaction();
-            try
+            ExFunction.Transaction(source, () =>
             {
                 foreach (var ticket in tickets)
                 {
@@ -151,13 +147,7 @@ namespace RENVILIN.Data.Handler.MembershipUtility
                         result.Add(new JObject { { "account", ticket.account }, { "ticket_no", ticket_no }, { "state", "SUCCESS" } });
                     }
                 }
-                source.Commit();
-            }
-            catch
-            {
-                source.Rollback();
-                throw;
-            }
+            });
             return result;
         }
     }

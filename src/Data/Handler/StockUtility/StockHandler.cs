@@ -36,8 +36,7 @@ namespace RENVILIN.Data.Handler.StockUtility
         internal static string SaveSheet(IDataSource source, string kind, SheetMaster master, IEnumerable<SheetDetail> details, Func<decimal, decimal, decimal> stock)
         {
             string sheet_no = string.IsNullOrEmpty(master.sheet_no) ? kind + master.oper_time.ToString("yyyyMMddHHmmssfff") : master.sheet_no;
-            source.BeginTransaction();
-            try
+            ExFunction.Transaction(source, () =>
             {
                 source.CommandText = "insert into sheet_master(sheet_no, kind, branch_no, sup_no, oper_no, oper_time) values(@sheet_no, @kind, @branch_no, @sup_no, @oper_no, @oper_time)";
                 source.AddParameter("@sheet_no", sheet_no);
@@ -60,13 +59,7 @@ namespace RENVILIN.Data.Handler.StockUtility
                         ChangeStock(source, master.branch_no, detail, stock);
                     }
                 }
-                source.Commit();
-            }
-            catch
-            {
-                source.Rollback();
-                throw;
-            }
+            });
             return sheet_no;
         }
 
