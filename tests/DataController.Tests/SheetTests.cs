@@ -1,7 +1,9 @@
 using System;
+using System.Data;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using RENVILIN.eProgram.Service.DataController;
 using Xunit;
 
 namespace DataController.Tests
@@ -19,9 +21,19 @@ namespace DataController.Tests
             Exec("insert into stock(branch_no, item_no, stock_qty) values('01', '000001', 10)");
         }
 
-        static JArray Detail(string barcode, decimal qty) => new JArray(
+        static JArray Detail(string barcode, decimal qty, string priceName = "in_price") => new JArray(
             new JObject { { "barcode", "6901" }, { "qty", 4 }, { "price", 2.5 } },
-            new JObject { { "barcode", barcode }, { "qty", qty }, { "in_price", 3 } });
+            new JObject { { "barcode", barcode }, { "qty", qty }, { priceName, 3 } });
+
+        static decimal[] Prices(string sheet_no)
+        {
+            using (var source = Global.MsSqlConnect())
+            {
+                source.CommandText = "select price from sheet_detail where sheet_no = @sheet_no order by barcode";
+                source.AddParameter("@sheet_no", sheet_no);
+                return source.ExecuteDataTable().Rows.Cast<DataRow>().Select(row => Convert.ToDecimal(row[0])).ToArray();
+            }
+        }
 
         decimal[] Stock()
         {
@@ -44,13 +56,16 @@ namespace DataController.Tests
             var result = Post("DataServer/sheet/insheet", sheet);
             Assert.Equal(new[] { "SUCCESS", "SUCCESS", "PI0001" }, new[] { result["return_code"], result["result_code"], result["resp_data"] }.Select(x => (string)x));
             Assert.Equal(new[] { 14m, 6m }, Stock());
+            Assert.Equal(new[] { 2.5m, 3m }, Prices("PI0001"));
             Assert.Equal("6901,4,2.5" + Environment.NewLine + "6902,6,3" + Environment.NewLine, File.ReadAllText(Path.Combine(Cache, "A001", "进货入库单detail.txt")));
             Assert.Contains("PI0001", File.ReadAllText(Path.Combine(Cache, "A001", "进货入库单.txt")));
 
             sheet["sheet_no"] = "";
-            sheet["detail"] = Detail("6902", 1);
-            Assert.StartsWith("RO", (string)Post("DataServer/sheet/OutSheet", sheet)["resp_data"]);
+            sheet["detail"] = Detail("6902", 1, "out_price");
+            string returned = (string)Post("DataServer/sheet/OutSheet", sheet)["resp_data"];
+            Assert.StartsWith("RO", returned);
             Assert.Equal(new[] { 10m, 5m }, Stock());
+            Assert.Equal(new[] { 2.5m, 3m }, Prices(returned));
             Assert.True(File.Exists(Path.Combine(Cache, "A001", "退货单Detail.txt")));
 
             sheet["sheet_no"] = "CR0001";
