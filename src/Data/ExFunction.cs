@@ -15,6 +15,16 @@ namespace RENVILIN.Data
         }
 
         /// <summary>
+        /// 表中 column 等于 value 的行数
+        /// </summary>
+        public static int Count(IDataSource source, string table, string column, object value)
+        {
+            source.CommandText = "select count(*) from " + table + " where " + column + " = @value";
+            source.AddParameter("@value", value);
+            return Convert.ToInt32(source.ExecuteScalar());
+        }
+
+        /// <summary>
         /// 在一个事务中执行，出错时回滚并抛出
         /// </summary>
         public static void Transaction(IDataSource source, Action work)

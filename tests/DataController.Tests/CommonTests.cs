@@ -71,13 +71,9 @@ namespace DataController.Tests
         {
             Exec("insert into branch(branch_no, branch_name, default_flag) values(@p0, @p1, '1')", "01", "总店");
             new TigerHandler().InitEnv("127.0.0.1", "sa", "", "commontest");
-            using (var source = Global.MsSqlConnect())
+            foreach (var table in new[] { "branch", "classify", "supplier", "goods", "stock", "sheet_master", "sheet_detail", "sale_flow", "pay_flow", "scale", "coupons", "coupon_ticket" })
             {
-                foreach (var table in new[] { "branch", "classify", "supplier", "goods", "stock", "sheet_master", "sheet_detail", "sale_flow", "pay_flow", "scale", "coupons", "coupon_ticket" })
-                {
-                    source.CommandText = "select count(*) from " + table;
-                    Assert.Equal(table == "branch" ? 1 : 0, Convert.ToInt32(source.ExecuteScalar()));
-                }
+                Assert.Equal(table == "branch" ? 1 : 0, Convert.ToInt32(Query("select count(*) from " + table).Rows[0][0]));
             }
         }
 

@@ -1,8 +1,10 @@
 using System;
+using System.Data;
 using System.IO;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
+using RENVILIN.Data;
 using RENVILIN.Data.Handler.TigerHandler;
 using RENVILIN.eProgram.Service.DataController;
 using Xunit;
@@ -50,7 +52,14 @@ namespace DataController.Tests
         /// <summary>
         /// Runs SQL on the test's database with the values as @p0, @p1, ...
         /// </summary>
-        protected static void Exec(string sql, params object[] values)
+        protected static void Exec(string sql, params object[] values) => Run(sql, values, source => source.ExecuteNonQuery());
+
+        /// <summary>
+        /// Reads rows from the test's database with the values as @p0, @p1, ...
+        /// </summary>
+        protected static DataTable Query(string sql, params object[] values) => Run(sql, values, source => source.ExecuteDataTable());
+
+        static T Run<T>(string sql, object[] values, Func<IDataSource, T> execute)
         {
             using (var source = Global.MsSqlConnect())
             {
@@ -59,7 +68,7 @@ namespace DataController.Tests
                 {
                     source.AddParameter("@p" + i, values[i]);
                 }
-                source.ExecuteNonQuery();
+                return execute(source);
             }
         }
     }

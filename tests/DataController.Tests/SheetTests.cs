@@ -3,7 +3,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using RENVILIN.eProgram.Service.DataController;
 using Xunit;
 
 namespace DataController.Tests
@@ -25,15 +24,7 @@ namespace DataController.Tests
             new JObject { { "barcode", "6901" }, { "qty", 4 }, { "price", 2.5 } },
             new JObject { { "barcode", barcode }, { "qty", qty }, { priceName, 3 } });
 
-        static decimal[] Prices(string sheet_no)
-        {
-            using (var source = Global.MsSqlConnect())
-            {
-                source.CommandText = "select price from sheet_detail where sheet_no = @sheet_no order by barcode";
-                source.AddParameter("@sheet_no", sheet_no);
-                return source.ExecuteDataTable().Rows.Cast<DataRow>().Select(row => Convert.ToDecimal(row[0])).ToArray();
-            }
-        }
+        static decimal[] Prices(string sheet_no) => Query("select price from sheet_detail where sheet_no = @p0 order by barcode", sheet_no).Rows.Cast<DataRow>().Select(row => Convert.ToDecimal(row[0])).ToArray();
 
         decimal[] Stock()
         {

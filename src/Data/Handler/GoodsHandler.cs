@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
@@ -64,16 +63,12 @@ namespace RENVILIN.Data.Handler
 
         public bool ContainsBarcode(IDataSource source, string barcode)
         {
-            source.CommandText = "select count(*) from goods where barcode = @barcode";
-            source.AddParameter("@barcode", barcode);
-            return Convert.ToInt32(source.ExecuteScalar()) > 0;
+            return ExFunction.Count(source, "goods", "barcode", barcode) > 0;
         }
 
         public bool ContainsItemNo(IDataSource source, string item_no)
         {
-            source.CommandText = "select count(*) from goods where item_no = @item_no";
-            source.AddParameter("@item_no", item_no);
-            return Convert.ToInt32(source.ExecuteScalar()) > 0;
+            return ExFunction.Count(source, "goods", "item_no", item_no) > 0;
         }
 
         /// <summary>

@@ -46,19 +46,9 @@ namespace RENVILIN.Data.Handler.MembershipUtility
             }
         }
 
-        /// <summary>
-        /// 该优惠券在 coupons 或 coupon_ticket 表中的行数
-        /// </summary>
-        static int Count(IDataSource source, string table, string coupons_no)
-        {
-            source.CommandText = "select count(*) from " + table + " where coupons_no = @coupons_no";
-            source.AddParameter("@coupons_no", coupons_no);
-            return Convert.ToInt32(source.ExecuteScalar());
-        }
-
         public void Generate(IDataSource source)
         {
-            if (Count(source, "coupons", coupons_no) > 0)
+            if (ExFunction.Count(source, "coupons", "coupons_no", coupons_no) > 0)
             {
                 throw new Exception("优惠券编码已经存在");
             }
@@ -82,11 +72,11 @@ namespace RENVILIN.Data.Handler.MembershipUtility
         /// </summary>
         public static void Issue(IDataSource source, string oper_id, string coupons_no, int count, string remark)
         {
-            if (Count(source, "coupons", coupons_no) == 0)
+            if (ExFunction.Count(source, "coupons", "coupons_no", coupons_no) == 0)
             {
                 throw new Exception("优惠券不存在");
             }
-            int issued = Count(source, "coupon_ticket", coupons_no);
+            int issued = ExFunction.Count(source, "coupon_ticket", "coupons_no", coupons_no);
             ExFunction.Transaction(source, () =>
             {
                 for (int i = 1; i <= count; i++)
