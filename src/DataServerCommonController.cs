@@ -92,7 +92,7 @@ namespace RENVILIN.eProgram.Service.DataController
             {
                 Dictionary<string, bool> ping_result = new Dictionary<string, bool>();
                 //创建Ping对象
-                Ping pingSender = new Ping();
+                using (Ping pingSender = new Ping())
                 foreach (JToken ip_2 in ips)
                 {
                     string ip = (string)ip_2;
@@ -101,11 +101,11 @@ namespace RENVILIN.eProgram.Service.DataController
                     //判断Ping结果状态并输出
                     if (reply.Status == IPStatus.Success)
                     {
-                        ping_result.Add(ip, true);
+                        ping_result[ip] = true;
                     }
                     else
                     {
-                        ping_result.Add(ip, false);
+                        ping_result[ip] = false;
                     }
                 }
                 result.resp_data = ping_result;

@@ -322,10 +322,8 @@ namespace RENVILIN.eProgram.Service.DataController
                     {
                         throw new Exception("仓库号不能为空");
                     }
-                    // Merchant tokens skip the per field checks and always get every field; other
-                    // tokens are checked against 010104 cost price, 010105 supplier and 010106
-                    // category.
-                    if (token_type != "merchant")
+                    // Every token is checked against 010104 cost price, 010105 supplier and 010106
+                    // category; token_type is the caller's own claim and grants no field.
                     {
                         JArray permission = new JArray {
                                         "010104",
@@ -362,7 +360,6 @@ namespace RENVILIN.eProgram.Service.DataController
                     // was sent.
                     List<Data.Handler.Ware> wares = Handler.GoodsHandler.GetWares(source, barcode, branch_no, false);
 
-                    if (token_type != "merchant")
                     {
                         // When all three permissions are granted the list goes out unchanged;
                         // otherwise each hidden field is replaced with an empty string rather than

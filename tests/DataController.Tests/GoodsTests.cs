@@ -60,7 +60,7 @@ namespace DataController.Tests
             var hidden = Post("DataServer/Goods/query", new JObject { { "access_token", "limited" }, { "barcode", "6901" }, { "branch_no", "01" } })["resp_data"][0];
             Assert.Equal(new[] { "", "", "", "", "苹果" }, new[] { hidden["in_price"], hidden["class_no"], hidden["sup_no"], hidden["sup_name"], hidden["item_name"] }.Select(x => (string)x));
             var merchant = Post("DataServer/Goods/query", new JObject { { "access_token", "limited" }, { "token_type", "merchant" }, { "barcode", "6901" }, { "branch_no", "01" } })["resp_data"][0];
-            Assert.Equal("3", (string)merchant["in_price"]);
+            Assert.Equal(new[] { "", "", "" }, new[] { merchant["in_price"], merchant["class_no"], merchant["sup_no"] }.Select(x => (string)x));
         }
 
         [Fact]
